@@ -34,7 +34,7 @@ namespace BelmeZa
             }
         }
 
-        static IEnumerator MyRoutineCallback(int value, MonoBehaviour instance, IEnumerator aRoutine, System.Action<int> callOfTheDead)
+        static IEnumerator MyRoutineCallback(int value, MonoBehaviour instance, IEnumerator aRoutine, System.Func<int, bool> callOfTheDead)
         {
             // The callback fires only after the wrapped routine completes; if it is stopped early,
             // the hash stays and the wait never ends.
@@ -67,7 +67,7 @@ namespace BelmeZa
             }
         }
 
-        static IEnumerator MyRoutineCallback(int value, Coroutine aRoutine, System.Action<int> callOfTheDead)
+        static IEnumerator MyRoutineCallback(int value, Coroutine aRoutine, System.Func<int, bool> callOfTheDead)
         {
             yield return aRoutine;
             callOfTheDead(value);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using BelmeZa;
-using BelmeZa.Extension;
 
 namespace BelmeZa
 {

@@ -12,7 +12,7 @@ namespace BelmeZa
 		const string m_PathFolderBase	= "/";
 		const string m_NameManagerDefault= "QuickManagerId";
 
-		public void Register(string a_NameFile, System.Action<System.IO.BinaryReader, int> a_Load, System.Action<System.IO.BinaryWriter> a_Save, System.Action a_Reset, int a_Version, bool a_Userfolder)
+		public void Register(string a_NameFile, System.Action<System.IO.BinaryReader, int> a_Load, System.Action<System.IO.BinaryWriter> a_Save, System.Action a_Reset, int a_Version, bool a_Userfolder = false)
 		{
 			string nameFile = a_NameFile + m_SuffixeQuick;
 			// Stores the bare name without "_Qu" in m_File; the dictionary key, not m_File,
@@ -44,7 +44,7 @@ namespace BelmeZa
 			}
 		}
 	
-		public bool LoadDataFromFile(string a_NameFile, bool a_UserFile)
+		public bool LoadDataFromFile(string a_NameFile, bool a_UserFile = false)
 		{
 			string nameFile = a_NameFile + m_SuffixeQuick;
 			if(a_UserFile)
@@ -65,7 +65,7 @@ namespace BelmeZa
 			}
 		}
 
-		public bool SaveDataToFile(string a_NameFile, bool a_UserFile)
+		public bool SaveDataToFile(string a_NameFile, bool a_UserFile = false)
 		{
 			string nameFile = a_NameFile + m_SuffixeQuick;
 			if(a_UserFile)

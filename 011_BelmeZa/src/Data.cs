@@ -4,7 +4,6 @@ using System.Collections;
 using ObreVik;
 using UnityEngine;
 
-using Debug = global::Debug;
 
 namespace BelmeZa
 {

@@ -3,7 +3,6 @@ using System.IO;
 using OptimizedSerialization;
 using ObreVik;
 using UnityEngine;
-using Debug = global::Debug;
 
 
 namespace BelmeZa

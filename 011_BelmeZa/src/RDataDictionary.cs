@@ -5,7 +5,6 @@ using UnityEngine;
 
 using ObreVik;
 
-using Debug = global::Debug;
 
 namespace BelmeZa
 {
