@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using BelmeZa;
 using UnityEngine;
 using Xunit;
 
@@ -12,6 +14,9 @@ namespace Game.Tests
 	{
 		protected readonly string m_DataPath;
 
+		/// The test's log lines as "Type:message", heard through the project's own log listener.
+		protected readonly List<string> m_Logs = new List<string>();
+
 		protected TestScene()
 		{
 			Engine.Reset();
@@ -19,10 +24,32 @@ namespace Game.Tests
 			m_DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(m_DataPath);
 			Application.persistentDataPath = m_DataPath;
+			LogListenerApplication.HandleLogApplication += OnLog;
+		}
+
+		void OnLog(string a_Message, string a_StackTrace, LogType a_Type)
+		{
+			m_Logs.Add(a_Type + ":" + a_Message);
+		}
+
+		/// The messages logged with one of these types.
+		protected List<string> Logged(params LogType[] a_Types)
+		{
+			List<string> lMessages = new List<string>();
+			foreach (string lLine in m_Logs)
+			{
+				foreach (LogType lType in a_Types)
+				{
+					if (lLine.StartsWith(lType + ":"))
+						lMessages.Add(lLine.Substring(lType.ToString().Length + 1));
+				}
+			}
+			return lMessages;
 		}
 
 		public virtual void Dispose()
 		{
+			LogListenerApplication.HandleLogApplication -= OnLog;
 			Engine.Reset();
 			try
 			{
