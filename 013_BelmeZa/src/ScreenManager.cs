@@ -114,6 +114,10 @@ namespace BelmeZa
 
         private Queue<PendingRoutines> m_PendingTransitions = new Queue<PendingRoutines>();
         /// <summary>
+        /// The last number given to a queued request; 0 stays for the nested calls.
+        /// </summary>
+        private int m_LastRoutineID = 0;
+        /// <summary>
         /// True while one queued change holds the single transition slot. Every queued routine
         /// waits on it.
         /// </summary>
@@ -369,9 +373,10 @@ namespace BelmeZa
             // This sets the shared transition screen before queueing, so it also affects any
             // queued change that has not yet reached its ShowScreen call.
             m_CurrentTransitionScreen = aTransition;
-            // The hash of the name plus the current time identifies this request in the queue. The
-            // routine starts right away, but waits until its entry reaches the front.
-            int hash = (aLevel.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            // A number of its own identifies this request in the queue, so two requests in one
+            // frame never share it. The routine starts right away, but waits until its entry
+            // reaches the front.
+            int hash = ++m_LastRoutineID;
             // The routine starts before its queue entry exists. It only checks the queue from the
             // next frame or later, because it first yields null or a running transition.
             Coroutine routineTransition = this.StartCoroutineAdvanced(ChangeLevel_Internal(hash, aLevel, true));
@@ -388,7 +393,7 @@ namespace BelmeZa
         /// Change level without transition
         public Coroutine ChangeLevelWithoutTransition(RData aLevel)
         {
-            int hash = (aLevel.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine routineTransition = this.StartCoroutineAdvanced(ChangeLevel_Internal(hash, aLevel, false));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition));
             return routineTransition;
@@ -413,7 +418,7 @@ namespace BelmeZa
             {
                 m_CurrentTransitionScreen = m_DefaultTransitionScreen;
             }
-            int hash = (aLevel.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine routineTransition = this.StartCoroutineAdvanced(ChangeLevel_Internal(hash, aLevel, m_UseDefaultTransition));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition));
             return routineTransition;
@@ -550,7 +555,7 @@ namespace BelmeZa
 
         public Coroutine ChangeScreenInstant(RData aScreen, object aScreenInfos, System.Action<UIScreen> aCallback)
         {
-            int hash = (aScreen.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine routineTransition = this.StartCoroutineAdvanced(ChangeScreen_Internal(hash, aScreen, aScreenInfos, aCallback, false, true, false));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition));
             return routineTransition;
@@ -568,7 +573,7 @@ namespace BelmeZa
 
         public Coroutine<UIScreen> ChangeAndGetScreenInstant(RData aScreen, object aScreenInfos, Action<UIScreen> aCallback)
         {
-            int hash = (aScreen.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine<UIScreen> routineTransition = this.StartCoroutine<UIScreen>(ChangeScreen_Internal(hash, aScreen, aScreenInfos, aCallback, false, true, false));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition.coroutine));
             return routineTransition;
@@ -595,7 +600,8 @@ namespace BelmeZa
         /// </summary>
         public Coroutine ChangeScreenWithTransition(RData aScreen, RData aTransition, object aScreenInfos, Action<UIScreen> aCallback)
         {
-            int hash = (aScreen.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            m_CurrentTransitionScreen = aTransition;
+            int hash = ++m_LastRoutineID;
             Coroutine routineTransition = this.StartCoroutineAdvanced(ChangeScreen_Internal(hash, aScreen, aScreenInfos, aCallback, true, false, false));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition));
             return routineTransition;
@@ -622,7 +628,8 @@ namespace BelmeZa
         /// </summary>
         public Coroutine<UIScreen> ChangeAndGetScreenWithTransition(RData aScreen, RData aTransition, object aScreenInfos, Action<UIScreen> aCallback)
         {
-            int hash = (aScreen.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            m_CurrentTransitionScreen = aTransition;
+            int hash = ++m_LastRoutineID;
             Coroutine<UIScreen> routineTransition = this.StartCoroutine<UIScreen>(ChangeScreen_Internal(hash, aScreen, aScreenInfos, aCallback, true, false, false));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition.coroutine));
             return routineTransition;
@@ -649,7 +656,7 @@ namespace BelmeZa
         /// </summary>
         public Coroutine ChangeScreenWithoutTransition(RData aScreen, object aScreenInfos, Action<UIScreen> aCallback)
         {
-            int hash = (aScreen.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine routineTransition = this.StartCoroutineAdvanced(ChangeScreen_Internal(hash, aScreen, aScreenInfos, aCallback, false, false, false));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition));
             return routineTransition;
@@ -676,7 +683,7 @@ namespace BelmeZa
         /// </summary>
         public Coroutine<UIScreen> ChangeAndGetScreenWithoutTransition(RData aScreen, object aScreenInfos, Action<UIScreen> aCallback)
         {
-            int hash = (aScreen.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine<UIScreen> routineTransition = this.StartCoroutine<UIScreen>(ChangeScreen_Internal(hash, aScreen, aScreenInfos, aCallback, false, false, false));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition.coroutine));
             return routineTransition;
@@ -707,7 +714,7 @@ namespace BelmeZa
             {
                 m_CurrentTransitionScreen = m_DefaultTransitionScreen;
             }
-            int hash = (aScreen.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine routineTransition = this.StartCoroutineAdvanced(ChangeScreen_Internal(hash, aScreen, aScreenInfos, aCallback, m_UseDefaultTransition, false, false));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition));
             return routineTransition;
@@ -738,7 +745,7 @@ namespace BelmeZa
             {
                 m_CurrentTransitionScreen = m_DefaultTransitionScreen;
             }
-            int hash = (aScreen.ToString() + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine<UIScreen> routineTransition = this.StartCoroutine<UIScreen>(ChangeScreen_Internal(hash, aScreen, aScreenInfos, aCallback, m_UseDefaultTransition, false, false));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition.coroutine));
             return routineTransition;
@@ -1235,11 +1242,11 @@ namespace BelmeZa
                 aScreen.m_UIScreen.transform.parent =  m_LayerObjects[aScreen.m_Layer.m_LayerID];
             }
 
-            // If the screen directly above the new one is hidden, the new screen is hidden too.
-            // Screens under a HideOther screen therefore stay hidden, whatever order they arrive
-            // in.
+            // If the screen directly above the new one is hidden or hides the others, the new
+            // screen is hidden too. Screens under a HideOther screen therefore stay hidden,
+            // whatever order they arrive in.
             if (i < m_CurrentScreens[aScreen.m_Layer.m_LayerID].Count - 1
-                && m_CurrentScreens[aScreen.m_Layer.m_LayerID][i+1].m_IsHidden)
+                && (m_CurrentScreens[aScreen.m_Layer.m_LayerID][i+1].m_IsHidden || m_CurrentScreens[aScreen.m_Layer.m_LayerID][i+1].m_HideOther))
             {
                 aScreen.m_IsHidden = true;
                 SetCameraEnabled(aScreen, false);
@@ -1511,7 +1518,7 @@ namespace BelmeZa
         /// Load the previous Screen from the specified layers without any transition.
         public Coroutine LoadPreviousWithoutTransition(object aScreenInfos, System.Action<UIScreen> aCallback)
         {
-            int hash = ("LoadPrevious" + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine routineTransition = this.StartCoroutineAdvanced(LoadPreviousScreenOrScene_Internal(hash, aScreenInfos, aCallback, false));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition));
             return routineTransition;
@@ -1533,7 +1540,7 @@ namespace BelmeZa
         public Coroutine LoadPreviousWithTransition(RData aTransition, object aScreenInfos, System.Action<UIScreen> aCallback)
         {
             m_CurrentTransitionScreen = aTransition;
-            int hash = ("LoadPrevious" + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine routineTransition = this.StartCoroutineAdvanced(LoadPreviousScreenOrScene_Internal(hash, aScreenInfos, aCallback, true));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition));
             return routineTransition;
@@ -1558,7 +1565,7 @@ namespace BelmeZa
             {
                 m_CurrentTransitionScreen = m_DefaultTransitionScreen;
             }
-            int hash = ("LoadPrevious" + Time.realtimeSinceStartup).GetHashCode();
+            int hash = ++m_LastRoutineID;
             Coroutine routineTransition = this.StartCoroutineAdvanced(LoadPreviousScreenOrScene_Internal(hash, aScreenInfos, a_Callback, m_UseDefaultTransition));
             m_PendingTransitions.Enqueue(new PendingRoutines(hash, routineTransition));
             return routineTransition;
@@ -1771,8 +1778,9 @@ namespace BelmeZa
                     ChangeScreenInput(m_CurrentScreens[a_Layer.m_LayerID][a_InsertPosition - 1], false);
                 }
 
+                // On an InputOnTopOnly layer, a screen inserted under the top one gets no input.
                 if (a_Screen.m_UIScreen)
-                    ChangeScreenInput(a_Screen, true);
+                    ChangeScreenInput(a_Screen, !m_Layer[layerIndex].m_InputOnTopOnly || a_InsertPosition == m_CurrentScreens[a_Layer.m_LayerID].Count - 1);
             }
             else
             {
@@ -1858,10 +1866,23 @@ namespace BelmeZa
  
         private void DebugLog(LogLevel aLevel, string a_Message)
         {
+            DebugLog(aLevel, a_Message, null);
         }
 
+        /// <summary>
+        /// Logs the messages from the editor's level up, from WARN up when no level is given.
+        /// </summary>
         private void DebugLog(LogLevel aLevel, string a_Message, UnityEngine.Object obj)
         {
+            if (aLevel < (GetEditorLogLevel != null ? GetEditorLogLevel() : LogLevel.WARN))
+                return;
+
+            if (aLevel == LogLevel.ERROR)
+                Debug.LogError(a_Message, obj);
+            else if (aLevel == LogLevel.WARN)
+                Debug.LogWarning(a_Message, obj);
+            else
+                Debug.Log(a_Message, obj);
         }
     }
 }
