@@ -16,7 +16,7 @@ namespace BelmeZa
   {
     private static ProfileManager m_Instance = null;
     /// <summary>
-    /// Appended directly to the persistent path with no separator when profile folders are listed.
+    /// Stands for the current user's folder under PersistentUser in the user file paths.
     /// </summary>
     public const string m_RepertoryUser = "@CurUser"; // Profile name = user name 
     public const string m_ExtensionCopySave = "CopySave";
@@ -133,8 +133,8 @@ namespace BelmeZa
       }
 
       m_Persistent = Application.persistentDataPath;
-      // DestroyProfile deletes folders under this "/User/" path, while LoadProfileList scans the
-      // m_RepertoryUser path instead.
+      // The user folders sit under this "/User/" path: LoadProfileList lists them and DestroyProfile
+      // deletes them.
       m_PersistentUser = Application.persistentDataPath + "/User/";
 
       // Initialize the read coding methods
@@ -209,6 +209,14 @@ namespace BelmeZa
     protected override void OnDestroy()
     {
       base.OnDestroy();
+
+      // The registrations end with the manager that loads and saves them, so the next
+      // ProfileManager starts with its own.
+      if (m_Instance == this)
+      {
+        m_SaveMethodQuick = null;
+        m_SaveMethodAdvanced = null;
+      }
     }
 
     /// <summary>
@@ -410,10 +418,10 @@ namespace BelmeZa
       if (!Application.isWebPlayer)
       {
         // If the user path exist
-        if (Directory.Exists(Application.persistentDataPath + m_RepertoryUser))
+        if (Directory.Exists(m_PersistentUser))
         {
           // Find the directories in this path
-          string[] directories = Directory.GetDirectories(Application.persistentDataPath + m_RepertoryUser);
+          string[] directories = Directory.GetDirectories(m_PersistentUser);
 
           // For all of them
           foreach (string dir in directories)

@@ -25,21 +25,21 @@ namespace BelmeZa
 		}
 
 		/// <summary>
-		/// Appends the suffix to the caller's own object, not a copy. Registering the same object
-		/// twice gives "_Ad_Ad", and Unregister(RegisteredDataFile) on it looks up an extra "_Ad".
+		/// The key carries the "_Ad" suffix and the caller's object keeps its bare file name, so
+		/// Unregister(RegisteredDataFile) builds the same key.
 		/// </summary>
 		public void Register(RegisteredDataFile a_InfoRegistration)
 		{
 			RegisteredDataFile info = a_InfoRegistration;
-			info.m_File += m_SuffixeAdvanced;
+			string nameFile = info.m_File + m_SuffixeAdvanced;
 		
 			if(a_InfoRegistration.m_UserFolder)
 			{
-				RegisterDic(m_DicDatasUser, info);
+				RegisterDic(m_DicDatasUser, info.m_Path + nameFile, info);
 			}
 			else
 			{
-				RegisterDic(m_DicDatasGlobal, info);
+				RegisterDic(m_DicDatasGlobal, info.m_Path + nameFile, info);
 			}
 		}
 
@@ -57,10 +57,6 @@ namespace BelmeZa
 			}
 		}
 
-		/// <summary>
-		/// m_File already holds "_Ad" after Register, and the other overload adds it once more, so
-		/// the built key differs from the registered one.
-		/// </summary>
 		public void Unregister(RegisteredDataFile a_InfoRegistration)
 		{
 			Unregister(a_InfoRegistration.m_Path, a_InfoRegistration.m_File, a_InfoRegistration.m_ManagerId, a_InfoRegistration.m_UserFolder);
