@@ -129,6 +129,8 @@ namespace BelmeZa
 			if (QualityManager.m_Instance == this)
 			{
 				QualityManager.m_Instance = null;
+				// The quick save keeps this manager's callbacks; the next manager registers its own.
+				ProfileManager.InstanceQuick.Unregister(s_SaveFileName, false);
 			}
 		}
 
@@ -199,7 +201,6 @@ namespace BelmeZa
 			// Stopping resets to the highest level, marks the result as untested, and saves, so
 			// the next calibration runs again.
 			this.ResetQuality();
-			this.SaveQualitySettings();
 		}
 
 		public void	SaturateFPS(float a_TargetFPS, IQualityTester a_FPSSaturator)
