@@ -476,7 +476,7 @@ namespace BelmeZa
 						{
 							using(Stream md5Check = File.OpenRead(m_DirectoryTmpOutput + "/" + cachedBundlePath))
 							using(BinaryReader br = new BinaryReader(md5Check))
-								if (FilesUtils.GetFileMD5(br.ReadBytes((int)md5Check.Length)) == toUpdate.Value.m_MD5)
+								if (FilesUtils.GetFileMD5(br.ReadBytes((int)md5Check.Length)) == toUpdate.Value.m_SceneMD5)
 									getStreamedScene = new WWW("file:///" + m_DirectoryTmpOutput + "/" + cachedBundlePath);
 						}
 
@@ -641,6 +641,8 @@ namespace BelmeZa
 			// then the one to delete
 			foreach (string toDelete in m_BundlesInfoToRemove)
 			{
+				// Saved files are named by path with "/" replaced by "_", not by key.
+				string fileToDelete = m_BundlesInfo.ContainsKey(toDelete) ? m_BundlesInfo[toDelete].m_Path.Replace("/", "_") : toDelete;
 				m_BundlesInfo.Remove(toDelete);
 				// Removes every resource that pointed at the deleted bundle so GetResources falls
 				// back to the built-in Resources.
@@ -660,10 +662,8 @@ namespace BelmeZa
 					}
 
 				}
-				// Deletes by key, while saved files are named by path with "/" replaced by "_", so
-				// this only finds the file when the two agree.
-				m_FileWriter.Delete(m_DirectoryOutput + "/" + toDelete);
-				m_FileWriter.Delete(m_DirectoryOutput + "/" + toDelete.Replace(".assetbundle", ".unity3d"));
+				m_FileWriter.Delete(m_DirectoryOutput + "/" + fileToDelete);
+				m_FileWriter.Delete(m_DirectoryOutput + "/" + fileToDelete.Replace(".assetbundle", ".unity3d"));
 			}
 
 			// Add all new resources that been installed
