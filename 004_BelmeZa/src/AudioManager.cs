@@ -280,10 +280,9 @@ namespace BelmeZa
 				string l_CategoryName = m_DicPathPrefab[a_Bank];
 				
 				if(!string.IsNullOrEmpty(l_CategoryName) && m_DicAudioCatSort.ContainsKey(l_CategoryName)){
-					// A MonoBehaviour controller is matched in the category list by its
-					// GameObject.
+					// The category list holds the controller itself, as OnBankLoaded_ReferToCat filed it.
 					if(ObreVik.Reflection.TypeIsSubclassOf(a_Dictionnary[a_Bank].GetType(), typeof(MonoBehaviour))){
-						m_DicAudioCatSort[l_CategoryName].Remove( ((MonoBehaviour)a_Dictionnary[a_Bank]).gameObject );
+						m_DicAudioCatSort[l_CategoryName].Remove( a_Dictionnary[a_Bank] );
 					}else if(a_Dictionnary[a_Bank].GetType() == typeof(GameObject)){
 						m_DicAudioCatSort[l_CategoryName].Remove( a_Dictionnary[a_Bank] );
 					}

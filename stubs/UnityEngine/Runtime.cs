@@ -208,12 +208,13 @@ namespace UnityEngine
 
 		public static uint GetMonoHeapSize()
 		{
-			return (uint)Math.Min(GC.GetGCMemoryInfo().HeapSizeBytes, uint.MaxValue);
+			// The runtime gives the heap size of the last collection (0 before the first): never below what is in use.
+			return (uint)Math.Min(Math.Max(GC.GetGCMemoryInfo().HeapSizeBytes, GC.GetTotalMemory(false)), uint.MaxValue);
 		}
 
 		public static uint GetTotalAllocatedMemory()
 		{
-			return (uint)Math.Min(GC.GetTotalAllocatedBytes(false), uint.MaxValue);
+			return (uint)Math.Min(Process.GetCurrentProcess().PrivateMemorySize64, uint.MaxValue);
 		}
 
 		public static uint GetTotalReservedMemory()
