@@ -95,16 +95,16 @@ namespace Game.Tests
 
 		void OnLoaded(RData a_Data, UIScreen a_Screen) { m_Events.Add("loaded " + a_Data.name); }
 		void OnInDone(RData a_Data, UIScreen a_Screen) { m_Events.Add("in " + a_Data.name); }
-		void OnOutBegin(RData a_Data, UIScreen a_Screen) { m_Events.Add("out " + a_Data.name); }
-		void OnDestroyed(RData a_Data, UIScreen a_Screen) { m_Events.Add("destroyed " + (a_Data == null ? a_Screen.name : a_Data.name)); }
+		void OnOutBegin(RData a_Data, UIScreen a_Screen) { m_Events.Add("out " + Name(a_Data, a_Screen)); }
+		void OnDestroyed(RData a_Data, UIScreen a_Screen) { m_Events.Add("destroyed " + Name(a_Data, a_Screen)); }
 		void OnChangeBegin(RData a_From, RData a_To) { m_Events.Add("begin " + Name(a_From) + ">" + Name(a_To)); }
 		void OnChangeEnd(RData a_From, RData a_To) { m_Events.Add("end " + Name(a_From) + ">" + Name(a_To)); }
 		void OnLevelChange(string a_Level) { m_Events.Add("level " + a_Level); }
 		void OnLevelChanged(string a_Level) { m_Events.Add("leveled " + a_Level); }
 
-		static string Name(RData a_Data)
+		static string Name(RData a_Data, UIScreen a_Screen = null)
 		{
-			return a_Data == null ? "-" : a_Data.name;
+			return a_Data != null ? a_Data.name : a_Screen != null ? a_Screen.name : "-";
 		}
 
 		/// A blank screen prefab at the RData's path with its screen component and a camera.
@@ -206,6 +206,14 @@ namespace Game.Tests
 			Assert.False(m_Manager.ContainsScreen(lCamera));
 			Assert.True(lCamera != null);
 			Assert.Contains("destroyed GameCamera", m_Events);
+
+			// A level's camera destroyed with its scene leaves its layer by itself.
+			UIScreen lLevelCamera = CameraScreen("LevelCamera", s_GameplayLayer);
+			m_Manager.AddCamera(lLevelCamera, s_GameplayLayer);
+			Object.Destroy(lLevelCamera.gameObject);
+			Engine.Frames(3);
+			Assert.False(m_Manager.IsLayerActive(s_GameplayLayer));
+			Assert.Equal(new[] { "out LevelCamera", "destroyed -" }, m_Events.GetRange(m_Events.Count - 2, 2));
 		}
 
 		[Fact]

@@ -76,15 +76,15 @@ namespace UnityEngine
 			return a_Done();
 		}
 
-		/// Destroys every scene object and forgets registered assets and levels: an empty scene.
+		/// Destroys every scene object and forgets registered assets and levels: an empty scene. Objects
+		/// flagged DontSave are not the scene's: they stay, as they would for the rest of a run.
 		public static void Reset()
 		{
 			foreach (GameObject lObject in s_SceneObjects.ToArray())
 			{
-				if (!lObject.m_Destroyed && lObject.transform.parent == null)
+				if (!lObject.m_Destroyed && lObject.transform.parent == null && (lObject.hideFlags & HideFlags.DontSave) == 0)
 					DestroyNow(lObject);
 			}
-			s_SceneObjects.Clear();
 			s_PendingDestroy.Clear();
 			s_NextFrame.Clear();
 			Scheduler.Clear();
@@ -268,6 +268,7 @@ namespace UnityEngine
 			Component lComponent = a_Object as Component;
 			if (lObject != null)
 			{
+				lObject.m_PendingDestroy = true;
 				foreach (Transform lChild in lObject.transform.m_Children.ToArray())
 					DestroyNow(lChild.gameObject);
 				foreach (Component lEach in lObject.m_Components.ToArray())

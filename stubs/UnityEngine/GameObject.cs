@@ -67,7 +67,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (!m_ActiveSelf || m_IsAsset)
+				if (!m_ActiveSelf || m_IsAsset || m_PendingDestroy)
 					return false;
 				Transform lParent = m_Transform.parent;
 				return lParent == null || lParent.gameObject.activeInHierarchy;
