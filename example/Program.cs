@@ -164,11 +164,8 @@ static class Program
 	{
 		GameObject lCamera = new GameObject("Main Camera");
 		lCamera.tag = "MainCamera";
-		lCamera.SetActive(false);
 		UIScreen lCameraScreen = lCamera.AddComponent<UIScreen>();
-		lCameraScreen.m_DefaultLayer = new ScreenManager.Layer(1);
 		lCameraScreen.m_ScreenCameras = new List<Camera> { lCamera.AddComponent<Camera>() };
-		lCamera.SetActive(true);
 
 		GameObject lSelector = new GameObject("HeroSelectorLevel");
 		lSelector.SetActive(false);

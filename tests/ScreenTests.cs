@@ -207,8 +207,8 @@ namespace Game.Tests
 			Assert.True(lCamera != null);
 			Assert.Contains("destroyed GameCamera", m_Events);
 
-			// A level's camera destroyed with its scene leaves its layer by itself.
-			UIScreen lLevelCamera = CameraScreen("LevelCamera", s_GameplayLayer);
+			// A level's camera, its default layer left unset, destroyed with its scene leaves the layer it was added to.
+			UIScreen lLevelCamera = CameraScreen("LevelCamera", new ScreenManager.Layer());
 			m_Manager.AddCamera(lLevelCamera, s_GameplayLayer);
 			Object.Destroy(lLevelCamera.gameObject);
 			Engine.Frames(3);

@@ -1224,6 +1224,9 @@ namespace BelmeZa
         /// </summary>
         private void InsertScreen(ScreenInfos aScreen)
         {
+            // The screen's default layer follows the layer it is inserted into, camera screens too,
+            // since the lookups by UIScreen read it.
+            aScreen.m_UIScreen.m_DefaultLayer = aScreen.m_Layer;
             int i = GetInsertPosition(aScreen.m_Priority, aScreen.m_Layer);
 
             m_CurrentScreens[aScreen.m_Layer.m_LayerID].Insert(i, aScreen);

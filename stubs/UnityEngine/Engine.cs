@@ -268,7 +268,7 @@ namespace UnityEngine
 			Component lComponent = a_Object as Component;
 			if (lObject != null)
 			{
-				lObject.m_PendingDestroy = true;
+				lObject.m_BeingDestroyed = true;
 				foreach (Transform lChild in lObject.transform.m_Children.ToArray())
 					DestroyNow(lChild.gameObject);
 				foreach (Component lEach in lObject.m_Components.ToArray())

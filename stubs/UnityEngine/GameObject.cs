@@ -17,7 +17,7 @@ namespace UnityEngine
 		internal bool m_ActiveSelf = true;
 		internal bool m_IsAsset;
 		internal bool m_DontDestroyOnLoad;
-		internal bool m_PendingDestroy;
+		internal bool m_BeingDestroyed;
 		readonly Transform m_Transform;
 
 		public string tag = "Untagged";
@@ -67,7 +67,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (!m_ActiveSelf || m_IsAsset || m_PendingDestroy)
+				if (!m_ActiveSelf || m_IsAsset || m_BeingDestroyed)
 					return false;
 				Transform lParent = m_Transform.parent;
 				return lParent == null || lParent.gameObject.activeInHierarchy;
