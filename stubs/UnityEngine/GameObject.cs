@@ -1,16 +1,9 @@
 // Stand-in for the Unity engine: GameObject, the holder of components, with activation and messages.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum SendMessageOptions
-	{
-		RequireReceiver,
-		DontRequireReceiver
-	}
-
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> m_Components = new List<Component>();
@@ -21,20 +14,9 @@ namespace UnityEngine
 		readonly Transform m_Transform;
 
 		public string tag = "Untagged";
-		public int layer;
-
-		public GameObject() : this("New Game Object")
-		{
-		}
 
 		public GameObject(string a_Name) : this(a_Name, false)
 		{
-		}
-
-		public GameObject(string a_Name, params Type[] a_Components) : this(a_Name)
-		{
-			foreach (Type lType in a_Components)
-				AddComponent(lType);
 		}
 
 		internal GameObject(string a_Name, bool a_IsAsset)
@@ -147,15 +129,11 @@ namespace UnityEngine
 
 		public void SendMessage(string a_MethodName)
 		{
-			SendMessage(a_MethodName, null, SendMessageOptions.RequireReceiver);
+			SendMessage(a_MethodName, null);
 		}
 
+		/// Calls the method on every script of the object; an error when none has it.
 		public void SendMessage(string a_MethodName, object a_Value)
-		{
-			SendMessage(a_MethodName, a_Value, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string a_MethodName, object a_Value, SendMessageOptions a_Options)
 		{
 			bool lReceived = false;
 			foreach (Component lComponent in m_Components.ToArray())
@@ -163,7 +141,7 @@ namespace UnityEngine
 				if (lComponent is MonoBehaviour && !lComponent.m_Destroyed)
 					lReceived |= Engine.CallMessage(lComponent, a_MethodName, a_Value);
 			}
-			if (!lReceived && a_Options == SendMessageOptions.RequireReceiver)
+			if (!lReceived)
 				Debug.LogError("SendMessage " + a_MethodName + " has no receiver!");
 		}
 

@@ -14,7 +14,6 @@ namespace UnityEngine
 			y = a_Y;
 		}
 
-		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
 		public static Vector2 one { get { return new Vector2(1f, 1f); } }
 
 		public override string ToString()

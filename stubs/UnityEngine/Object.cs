@@ -123,11 +123,6 @@ namespace UnityEngine
 				return lObject;
 			return null;
 		}
-
-		public static Object[] FindObjectsOfType(Type a_Type)
-		{
-			return new List<Object>(Engine.LiveObjects(a_Type, false)).ToArray();
-		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]

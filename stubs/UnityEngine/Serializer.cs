@@ -44,7 +44,6 @@ namespace UnityEngine
 		{
 			GameObject lClone = new GameObject(a_Source.name, true);
 			lClone.tag = a_Source.tag;
-			lClone.layer = a_Source.layer;
 			lClone.m_ActiveSelf = a_Source.m_ActiveSelf;
 			lClone.hideFlags = a_Source.hideFlags;
 			a_Map[a_Source] = lClone;

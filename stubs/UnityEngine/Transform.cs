@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine: Transform, the local pose and the parent link, world pose derived from them.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform m_Parent;
 		internal readonly List<Transform> m_Children = new List<Transform>();
@@ -105,11 +104,6 @@ namespace UnityEngine
 				lCurrent = lFound;
 			}
 			return lCurrent;
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			return m_Children.ToArray().GetEnumerator();
 		}
 	}
 }
