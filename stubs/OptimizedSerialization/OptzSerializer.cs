@@ -34,73 +34,34 @@ namespace OptimizedSerialization
 	}
 
 	/// <summary>
-	/// A list (or null) of plain values: a presence flag, the count, the elements.
+	/// A list (or null) of plain values.
 	/// </summary>
 	public abstract class OptzSerializer<TList, E> where TList : List<E>, new()
 	{
 		public static void Read(BinaryReader a_Reader, ref TList a_Value)
 		{
-			TList list = null;
-			if (a_Reader.ReadBoolean())
-			{
-				int count = OptzValue.ReadCount(a_Reader);
-				list = new TList();
-				for (int i = 0; i < count; i++)
-				{
-					list.Add(OptzValue.Read<E>(a_Reader));
-				}
-			}
-			a_Value = list;
+			a_Value = OptzValue.ReadList<TList, E>(a_Reader, OptzValue.Read<E>);
 		}
 
 		public static void Write(BinaryWriter a_Writer, TList a_Value)
 		{
-			a_Writer.Write(a_Value != null);
-			if (a_Value != null)
-			{
-				a_Writer.Write(a_Value.Count);
-				for (int i = 0; i < a_Value.Count; i++)
-				{
-					OptzValue.Write(a_Writer, a_Value[i]);
-				}
-			}
+			OptzValue.WriteList<E>(a_Writer, a_Value, OptzValue.Write<E>);
 		}
 	}
 
 	/// <summary>
-	/// A dictionary (or null) of plain keys and values: a presence flag, the count, key and value
-	/// pairs in the dictionary's order.
+	/// A dictionary (or null) of plain keys and values.
 	/// </summary>
 	public abstract class OptzSerializer<TDict, K, V> where TDict : Dictionary<K, V>, new()
 	{
 		public static void Read(BinaryReader a_Reader, ref TDict a_Value)
 		{
-			TDict dict = null;
-			if (a_Reader.ReadBoolean())
-			{
-				int count = OptzValue.ReadCount(a_Reader);
-				dict = new TDict();
-				for (int i = 0; i < count; i++)
-				{
-					K key = OptzValue.Read<K>(a_Reader);
-					dict.Add(key, OptzValue.Read<V>(a_Reader));
-				}
-			}
-			a_Value = dict;
+			a_Value = OptzValue.ReadDictionary<TDict, K, V>(a_Reader, OptzValue.Read<K>, OptzValue.Read<V>);
 		}
 
 		public static void Write(BinaryWriter a_Writer, TDict a_Value)
 		{
-			a_Writer.Write(a_Value != null);
-			if (a_Value != null)
-			{
-				a_Writer.Write(a_Value.Count);
-				foreach (KeyValuePair<K, V> pair in a_Value)
-				{
-					OptzValue.Write(a_Writer, pair.Key);
-					OptzValue.Write(a_Writer, pair.Value);
-				}
-			}
+			OptzValue.WriteDictionary<K, V>(a_Writer, a_Value, OptzValue.Write<K>, OptzValue.Write<V>);
 		}
 	}
 }

@@ -30,17 +30,7 @@ namespace OptimizedSerialization
 	{
 		public static void Read(BinaryReader a_Reader, out TList a_Value)
 		{
-			TList list = null;
-			if (a_Reader.ReadBoolean())
-			{
-				int count = OptzValue.ReadCount(a_Reader);
-				list = new TList();
-				for (int i = 0; i < count; i++)
-				{
-					list.Add(OptzValue.ReadClass<E>(a_Reader));
-				}
-			}
-			a_Value = list;
+			a_Value = OptzValue.ReadList<TList, E>(a_Reader, OptzValue.ReadClass<E>);
 		}
 	}
 
@@ -53,22 +43,12 @@ namespace OptimizedSerialization
 	{
 		public static void Read(BinaryReader a_Reader, ref TList a_Value)
 		{
-			TList list;
-			OptzSerializerClassOut<TList, E>.Read(a_Reader, out list);
-			a_Value = list;
+			a_Value = OptzValue.ReadList<TList, E>(a_Reader, OptzValue.ReadClass<E>);
 		}
 
 		public static void Write(BinaryWriter a_Writer, TList a_Value)
 		{
-			a_Writer.Write(a_Value != null);
-			if (a_Value != null)
-			{
-				a_Writer.Write(a_Value.Count);
-				for (int i = 0; i < a_Value.Count; i++)
-				{
-					OptzValue.WriteClass(a_Writer, a_Value[i]);
-				}
-			}
+			OptzValue.WriteList<E>(a_Writer, a_Value, OptzValue.WriteClass<E>);
 		}
 	}
 
@@ -82,32 +62,12 @@ namespace OptimizedSerialization
 	{
 		public static void Read(BinaryReader a_Reader, out TDict a_Value)
 		{
-			TDict dict = null;
-			if (a_Reader.ReadBoolean())
-			{
-				int count = OptzValue.ReadCount(a_Reader);
-				dict = new TDict();
-				for (int i = 0; i < count; i++)
-				{
-					K key = OptzValue.Read<K>(a_Reader);
-					dict.Add(key, OptzValue.ReadClass<V>(a_Reader));
-				}
-			}
-			a_Value = dict;
+			a_Value = OptzValue.ReadDictionary<TDict, K, V>(a_Reader, OptzValue.Read<K>, OptzValue.ReadClass<V>);
 		}
 
 		public static void Write(BinaryWriter a_Writer, TDict a_Value)
 		{
-			a_Writer.Write(a_Value != null);
-			if (a_Value != null)
-			{
-				a_Writer.Write(a_Value.Count);
-				foreach (KeyValuePair<K, V> pair in a_Value)
-				{
-					OptzValue.Write(a_Writer, pair.Key);
-					OptzValue.WriteClass(a_Writer, pair.Value);
-				}
-			}
+			OptzValue.WriteDictionary<K, V>(a_Writer, a_Value, OptzValue.Write<K>, OptzValue.WriteClass<V>);
 		}
 	}
 
@@ -121,36 +81,12 @@ namespace OptimizedSerialization
 	{
 		public static void Read(BinaryReader a_Reader, out TDict a_Value)
 		{
-			TDict dict = null;
-			if (a_Reader.ReadBoolean())
-			{
-				int count = OptzValue.ReadCount(a_Reader);
-				dict = new TDict();
-				for (int i = 0; i < count; i++)
-				{
-					K key = OptzValue.ReadClass<K>(a_Reader);
-					if (key == null)
-					{
-						throw new IOException("OptzSerializerClassKey: null key");
-					}
-					dict.Add(key, OptzValue.Read<V>(a_Reader));
-				}
-			}
-			a_Value = dict;
+			a_Value = OptzValue.ReadDictionary<TDict, K, V>(a_Reader, OptzValue.ReadClass<K>, OptzValue.Read<V>);
 		}
 
 		public static void Write(BinaryWriter a_Writer, TDict a_Value)
 		{
-			a_Writer.Write(a_Value != null);
-			if (a_Value != null)
-			{
-				a_Writer.Write(a_Value.Count);
-				foreach (KeyValuePair<K, V> pair in a_Value)
-				{
-					OptzValue.WriteClass(a_Writer, pair.Key);
-					OptzValue.Write(a_Writer, pair.Value);
-				}
-			}
+			OptzValue.WriteDictionary<K, V>(a_Writer, a_Value, OptzValue.WriteClass<K>, OptzValue.Write<V>);
 		}
 	}
 }

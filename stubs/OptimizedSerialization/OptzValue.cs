@@ -1,6 +1,7 @@
 // OptimizedSerialization: a small working replacement of outside code (a binary serializer library),
 // written from its callers in this project only.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace OptimizedSerialization
@@ -102,6 +103,75 @@ namespace OptimizedSerialization
 			}
 			T value = new T();
 			return (T)value.ReadBinary(a_Reader);
+		}
+
+		/// <summary>
+		/// A list (or null): a presence flag, the count, the items.
+		/// </summary>
+		public static TList ReadList<TList, E>(BinaryReader a_Reader, Func<BinaryReader, E> a_ReadItem) where TList : List<E>, new()
+		{
+			if (!a_Reader.ReadBoolean())
+			{
+				return null;
+			}
+			int count = ReadCount(a_Reader);
+			TList list = new TList();
+			for (int i = 0; i < count; i++)
+			{
+				list.Add(a_ReadItem(a_Reader));
+			}
+			return list;
+		}
+
+		public static void WriteList<E>(BinaryWriter a_Writer, List<E> a_Value, Action<BinaryWriter, E> a_WriteItem)
+		{
+			a_Writer.Write(a_Value != null);
+			if (a_Value != null)
+			{
+				a_Writer.Write(a_Value.Count);
+				foreach (E item in a_Value)
+				{
+					a_WriteItem(a_Writer, item);
+				}
+			}
+		}
+
+		/// <summary>
+		/// A dictionary (or null): a presence flag, the count, key and value pairs in the
+		/// dictionary's order.
+		/// </summary>
+		public static TDict ReadDictionary<TDict, K, V>(BinaryReader a_Reader, Func<BinaryReader, K> a_ReadKey, Func<BinaryReader, V> a_ReadValue) where TDict : Dictionary<K, V>, new()
+		{
+			if (!a_Reader.ReadBoolean())
+			{
+				return null;
+			}
+			int count = ReadCount(a_Reader);
+			TDict dict = new TDict();
+			for (int i = 0; i < count; i++)
+			{
+				K key = a_ReadKey(a_Reader);
+				if (key == null)
+				{
+					throw new IOException("OptzSerializer: null key");
+				}
+				dict.Add(key, a_ReadValue(a_Reader));
+			}
+			return dict;
+		}
+
+		public static void WriteDictionary<K, V>(BinaryWriter a_Writer, Dictionary<K, V> a_Value, Action<BinaryWriter, K> a_WriteKey, Action<BinaryWriter, V> a_WriteValue)
+		{
+			a_Writer.Write(a_Value != null);
+			if (a_Value != null)
+			{
+				a_Writer.Write(a_Value.Count);
+				foreach (KeyValuePair<K, V> pair in a_Value)
+				{
+					a_WriteKey(a_Writer, pair.Key);
+					a_WriteValue(a_Writer, pair.Value);
+				}
+			}
 		}
 
 		/// <summary>
