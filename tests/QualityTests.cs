@@ -150,11 +150,16 @@ namespace Game.Tests
 			lManager.ForceQuality(1);
 			Object.Destroy(lManager.gameObject);
 			Engine.Frame();
+			// A new run starts on the engine's own level.
+			UnityEngine.QualitySettings.SetQualityLevel(5);
+			m_Changes.Clear();
 
 			lManager = Manager(30f, "Fastest", "Simple", "Good");
 			Assert.Equal(1, lManager.CurrentQuality);
 			lManager.StartQualityCalibration();
 			Assert.Equal(new[] { "begin", "end 1 Simple" }, m_Events);
+			Assert.Equal(2, UnityEngine.QualitySettings.GetQualityLevel());
+			Assert.Equal(new[] { 1 }, m_Changes);
 			Engine.Frames(5);
 			Assert.Null(Object.FindObjectOfType(typeof(QualityTester)));
 		}

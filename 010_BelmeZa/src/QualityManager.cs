@@ -517,16 +517,18 @@ namespace BelmeZa
 
 		private void	LoadQuality(BinaryReader a_Reader, int a_Version)
 		{
+			int	l_SavedQuality = this.m_CurrentQuality;
+
 			if (a_Version >= 1)
 			{
 				OptimizedSerialization.OptzSerializer<bool>.Read(a_Reader, ref this.m_QualityTested);
-				OptimizedSerialization.OptzSerializer<int>.Read(a_Reader, ref this.m_CurrentQuality);
+				OptimizedSerialization.OptzSerializer<int>.Read(a_Reader, ref l_SavedQuality);
 			}
 
-			if (this.m_CurrentQuality < 0)	this.m_CurrentQuality = 0;
-			// A saved level is clamped to the current settings list, which can be shorter than
+			// A saved level is applied like a forced one, so the engine and the listeners follow it
+			// after a restart; it is clamped to the current settings list, which can be shorter than
 			// when the profile was saved.
-			if (this.m_CurrentQuality >= this.m_QualitySettings.Count)	this.m_CurrentQuality = this.m_QualitySettings.Count - 1;
+			this.ForceQuality_Internal(l_SavedQuality);
 		}
 		#endregion
 	}
