@@ -19,11 +19,7 @@ namespace Game.Tests
 		{
 			for (int i = 0; i < (int)GameEnums.HEROES.COUNT; ++i)
 				m_Heroes.Add(new GameObject(((GameEnums.HEROES)i).ToRData().name));
-			CustomizationHandler lGali = m_Heroes[(int)GameEnums.HEROES.GALI_WATER].AddComponent<CustomizationHandler>();
-			lGali.m_ChosenPieces = new List<int> { 1 };
-			GameObject lPart = Child(lGali.gameObject, "HighArm_L");
-			Child(lPart, "Piece0");
-			Child(lPart, "Piece1");
+			Customizable(m_Heroes[(int)GameEnums.HEROES.GALI_WATER]);
 			HeroSelectorLevel lLevel = Build<HeroSelectorLevel>("HeroSelector", l => l.mAllHeroes = m_Heroes);
 
 			Build<ScreenManager>("ScreenManager");
@@ -52,6 +48,16 @@ namespace Game.Tests
 			GameObject lChild = new GameObject(a_Name);
 			lChild.transform.parent = a_Parent.transform;
 			return lChild;
+		}
+
+		/// A CustomizationHandler on the hero that chooses piece 1 of the left high arm's two; the arm.
+		static Transform Customizable(GameObject a_Hero)
+		{
+			a_Hero.AddComponent<CustomizationHandler>().m_ChosenPieces = new List<int> { 1 };
+			GameObject lPart = Child(a_Hero, "HighArm_L");
+			Child(lPart, "Piece0");
+			Child(lPart, "Piece1");
+			return lPart.transform;
 		}
 
 		static HeroSelectorBackground Background()
@@ -98,6 +104,13 @@ namespace Game.Tests
 			Engine.Frames(13);
 			Assert.Equal(-180f, m_Camera.transform.localPosition.x);
 			Assert.True(OnlyActive(GameEnums.HEROES.GALI_WATER));
+
+			// A special shares its base hero's name; its own object is customized while the base is still active.
+			ChangeHero(GameEnums.HEROES.TAHU_FIRE, 30);
+			Transform lSpecialArm = Customizable(m_Heroes[(int)GameEnums.HEROES.TAHU_FIRE_SPECIAL]);
+			ChangeHero(GameEnums.HEROES.TAHU_FIRE_SPECIAL, 1);
+			Assert.False(lSpecialArm.Find("Piece0").gameObject.activeSelf);
+			Assert.True(lSpecialArm.Find("Piece1").gameObject.activeSelf);
 		}
 
 		[Fact]

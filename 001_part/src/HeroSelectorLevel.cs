@@ -138,8 +138,6 @@ public class HeroSelectorLevel : MonoBehaviour
 
 	private void OnHeroChanged ()
 	{
-        // Activated first because GameObject.Find only returns active objects. The hero object's
-        // name must match its RData name.
         if (!mAllHeroes[(int)PlayerProfileManager.Instance.GetCurrentHero()].activeSelf)
         {
             mAllHeroes[(int)PlayerProfileManager.Instance.GetCurrentHero()].SetActive(true);
@@ -148,7 +146,7 @@ public class HeroSelectorLevel : MonoBehaviour
 		if (PlayerProfileManager.Instance != null && PlayerProfileManager.Instance.GetCurrentHeroRData() != null)
 		{
 			GameObject lCurrentHeroGO;
-			lCurrentHeroGO	= GameObject.Find (PlayerProfileManager.Instance.GetCurrentHeroRData().name);
+			lCurrentHeroGO	= GetCurrentHero();
 
 			CustomizationHandler lHandler = lCurrentHeroGO.GetComponent<CustomizationHandler>();
 
