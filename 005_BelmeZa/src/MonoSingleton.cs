@@ -35,8 +35,9 @@ namespace BelmeZa
         {
         }
 
-        protected virtual void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             if (m_Instance == this)
             {
                 m_Instance = null;
