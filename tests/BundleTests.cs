@@ -371,10 +371,16 @@ namespace Game.Tests
 			Data.LoadLevel(new RData("Levels", "Menu", typeof(GameObject)));
 			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Menu", 10));
 
-			File.Delete(m_DataPath + "/SavedAssets/arena-1.unity3d");
+			string lScene = m_DataPath + "/SavedAssets/arena-1.unity3d";
+			File.Move(lScene, lScene + ".away");
 			Data.LoadLevel(new RData(m_Path, "Arena", typeof(GameObject)));
 			Engine.Frames(5);
 			Assert.Equal("Menu", Application.loadedLevelName);
+
+			// Put back, as a later update installs it: the streamed scene is opened afresh.
+			File.Move(lScene + ".away", lScene);
+			Data.LoadLevel(new RData(m_Path, "Arena", typeof(GameObject)));
+			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Arena", 10));
 		}
 	}
 }

@@ -981,6 +981,7 @@ namespace BelmeZa
 			if(!string.IsNullOrEmpty(myAssetBundle.error))
 			{
 				Debug.LogError("[ResourcesLoader] LoadStreamedLevel : Unable to load the corresponding streamed scene : " + myAssetBundle.error);
+				CloseBundle(m_ResourcesInfos[a_StreamedName] + "_StreamedScene");
 				yield break;
 			}
 
