@@ -137,11 +137,12 @@ namespace Game.Tests
 			List<float> lRight = ChangeHero(GameEnums.HEROES.TAHU_FIRE, 30);
 			foreach (float x in lLeft.Concat(lRight))
 				Assert.True(x >= 0f || x <= -300f, "crossed the middle slots at " + x);
+			// Past the end the camera jumps to the same view, never back to the slot it left.
 			Assert.Equal(60f, lLeft.Max());
-			Assert.Equal(-360f, lLeft.Min());
+			Assert.Equal(-300f, lLeft.Min());
 			Assert.Equal(-300f, lLeft[29]);
 			Assert.Equal(-360f, lRight.Min());
-			Assert.Equal(60f, lRight.Max());
+			Assert.Equal(0f, lRight.Max());
 			Assert.Equal(0f, lRight[29]);
 			Assert.True(OnlyActive(GameEnums.HEROES.TAHU_FIRE));
 		}
@@ -334,6 +335,16 @@ namespace Game.Tests
 			Engine.Frames(17);
 			Assert.Equal(new Vector3(4f, 8f, 8f), lRig.transform.position);
 			Assert.Same(lNext, lRig.GetTarget());
+
+			// A target set while a smooth change runs replaces it for good.
+			GameObject lThird = new GameObject("Third");
+			lThird.transform.position = new Vector3(5f, 7f, 20f);
+			lRig.SetTarget(lTarget.gameObject, true);
+			Engine.Frames(10);
+			lRig.SetTarget(lThird);
+			Engine.Frames(40);
+			Assert.Same(lThird, lRig.GetTarget());
+			Assert.Equal(new Vector3(4f, 8f, 18f), lRig.transform.position);
 		}
 
 		[Fact]

@@ -29,6 +29,7 @@ public class GameCamera : MonoBehaviour
 	private float 	mShakeDamping; 		
 
 	private bool 	mIgnoreY;
+	private int 	mTargetChangeCount;
 
 	// Update is called once per frame
 	void Update () 
@@ -54,6 +55,8 @@ public class GameCamera : MonoBehaviour
 
 	public void SetTarget(GameObject aTarget, bool aSmooth = false)
 	{
+		// Each call ends any smooth change still running, so only the last target is kept.
+		mTargetChangeCount++;
 		if(aTarget != null)
 		{
 			if(aSmooth && mTarget)
@@ -76,20 +79,22 @@ public class GameCamera : MonoBehaviour
 
 	IEnumerator SmoothChangeTarget(Transform aTarget, Vector3 aOldTargetPos)
 	{
+		int change = mTargetChangeCount;
 		float totalTime = 0.5f;
 		float timeDone = 0.0f;
 		Vector3 startPos = aOldTargetPos;
-		while(timeDone < totalTime)
+		while(timeDone < totalTime && change == mTargetChangeCount)
 		{
 			// Uses scaled time, so this transition stalls while the time scale is zero.
-			Vector3 targetPos = Vector3.Slerp(startPos, aTarget.transform.position, timeDone / totalTime);
+			Vector3 targetPos = Vector3.Lerp(startPos, aTarget.transform.position, timeDone / totalTime);
 			SetCamProperties(targetPos);
 			timeDone += Time.deltaTime;
 			yield return null;
 		}
-		// Exits once elapsed time reaches 0.5 seconds; the last eased frame may stop just short of
-		// the new target, and the next Update snaps onto it.
-		mTarget = aTarget;
+		// Exits once elapsed time reaches 0.5 seconds, or once a later SetTarget takes over; the last
+		// eased frame may stop just short of the new target, and the next Update snaps onto it.
+		if(change == mTargetChangeCount)
+			mTarget = aTarget;
 	}
 
 	public GameObject GetTarget()

@@ -181,8 +181,8 @@ public class HeroSelectorLevel : MonoBehaviour
 
 
     /// <summary>
-    /// From slot 0 to slot 5, the camera tweens to 60, jumps to the equivalent -360, then tweens to
-    /// -300. Each half takes 0.2 s.
+    /// From slot 0 to slot 5, the camera tweens to 60, jumps to the equivalent -300 and ends its
+    /// tween there. Each half takes 0.2 s.
     /// </summary>
     private IEnumerator StartTweenExtremeLeft()
     { 
@@ -198,7 +198,7 @@ public class HeroSelectorLevel : MonoBehaviour
         StopCoroutine("TweenRotation");
 
         Vector3 lPos = Camera.main.transform.localPosition;
-        lPos.x = -360;
+        lPos.x = -300;
 
         Camera.main.transform.localPosition = lPos;
 
@@ -209,8 +209,8 @@ public class HeroSelectorLevel : MonoBehaviour
 
 
     /// <summary>
-    /// From slot 5 to slot 0, the camera tweens to -360, jumps to the equivalent 60, then tweens to
-    /// 0.
+    /// From slot 5 to slot 0, the camera tweens to -360, jumps to the equivalent 0 and ends its tween
+    /// there.
     /// </summary>
     private IEnumerator StartTweenExtremeRight()
     {
@@ -222,7 +222,7 @@ public class HeroSelectorLevel : MonoBehaviour
 
         StopCoroutine("TweenRotation");
         Vector3 lPos = Camera.main.transform.localPosition;
-        lPos.x = 60;
+        lPos.x = 0;
         
         Camera.main.transform.localPosition = lPos;
 
