@@ -165,16 +165,17 @@ namespace BelmeZa
 					this.ClearLog();
 				}
 				
-				// Returning right away skips the rest of the layout for the destroyed object.
-				// EndHorizontal and EndVertical are not called on this path.
+				// Returning right away skips the rest of the layout for the destroyed object, once
+				// its open groups are closed.
 				if(GUILayout.Button("Remove Screen"))
 				{
 					DestroyImmediate(this.gameObject);
+					GUILayout.EndHorizontal();
+					GUILayout.EndVertical();
 					return;
 				}
 				
 
-				// When the panel is hidden, this EndHorizontal is never reached.
 				GUILayout.EndHorizontal();
 				if(m_focusNewLine)
 				{
@@ -193,6 +194,10 @@ namespace BelmeZa
 				GUILayout.Label(m_Concat,_l_styleDebugLine);
 				
 				GUILayout.EndScrollView();
+			}
+			else
+			{
+				GUILayout.EndHorizontal();
 			}
 			
 			GUILayout.EndVertical();
