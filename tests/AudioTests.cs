@@ -82,6 +82,8 @@ namespace Game.Tests
 			lManager.SetVolumeCategory("MUSIC", 0.2f);
 			Assert.Equal(new[] { "volume SfxBank(Clone) 0.5", "unload MainBank(Clone)" }, lManager.m_Calls);
 			Assert.Equal(1, lManager.transform.childCount);
+			Assert.True(Build<BankManager>("Second") == null);
+			Assert.Same(lManager, AudioManager.Instance);
 			Assert.Empty(m_Logs);
 		}
 
@@ -120,6 +122,15 @@ namespace Game.Tests
 			lManager.SetVolumeCategory("MUSIC", 0.5f);
 			Assert.Equal("volume MainBank(Clone) 0.5", lManager.m_Calls[lManager.m_Calls.Count - 1]);
 			Assert.Empty(m_Logs);
+
+			// A swap asked while another is still loading unloads the banks the first one set aside.
+			lManager.m_Calls.Clear();
+			lManager.LoadSoundcontroller(s_Other, OnLoaded, false);
+			lManager.LoadSoundcontroller(s_Main, OnLoaded, false);
+			Assert.True(Engine.RunUntil(() => m_Loaded.Count == 5, 10));
+			Engine.Frame();
+			Assert.Contains("unload MainBank(Clone)", lManager.m_Calls);
+			Assert.Equal(2, lManager.transform.childCount);
 		}
 
 		[Fact]

@@ -91,6 +91,12 @@ namespace BelmeZa
 		protected override void OnDestroy(){
 			StopAllCoroutines();
 
+			// A second manager that destroyed itself in Awake set up nothing to clear.
+			if(m_DicAudioCatSort == null){
+				base.OnDestroy();
+				return;
+			}
+
 			foreach(string l_Name in m_Category){
 				m_DicAudioCatSort[l_Name].Clear();
 				m_DicAudioCatSort[l_Name] = null;
@@ -123,10 +129,10 @@ namespace BelmeZa
 					RemoveSoundController(l_Bank);
 				}
 			}else{
-				// Moves the current banks aside so they can be unloaded once the new set is ready.
-				m_DicAudioControllerTransition.Clear();
+				// Moves the current banks aside so they can be unloaded once the new set is ready;
+				// banks that a load still running set aside stay there, to be unloaded with them.
 				foreach(KeyValuePair<RData, Object> l_Iter in m_DicAudioController){
-					m_DicAudioControllerTransition.Add(l_Iter.Key, l_Iter.Value);
+					m_DicAudioControllerTransition[l_Iter.Key] = l_Iter.Value;
 				}
 			}
 			// After this the live dictionary holds only banks loaded by this call.
