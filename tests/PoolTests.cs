@@ -149,6 +149,15 @@ namespace Game.Tests
 			m_Pool.RemovePrefabFromPool("Tahu", true);
 			Engine.Frame();
 			Assert.True(lCopy == null);
+
+			// Removed before its load ends: the load finds no entry and tells no one.
+			m_Loaded.Clear();
+			m_Pool.AddPrefabToPool(s_Tahu, m_Loaded.Add);
+			m_Pool.RemovePrefabFromPool("Tahu");
+			Engine.Frames(5);
+			Assert.Empty(m_Loaded);
+			Assert.Equal(-1, m_Pool.GetFreePoolObjectCount("Tahu"));
+			Assert.Empty(m_Errors);
 		}
 
 		[Fact]

@@ -328,8 +328,8 @@ namespace BelmeZa
 			}
 
 			// Runs on every path, including an empty RData, so waiting callers are always told
-			// once the coroutine ends; it throws if the pool entry was removed while loading.
-			if( m_ObjectsPool[data.name].m_OnLoadComplete != null )
+			// once the coroutine ends, unless the pool entry was removed while loading.
+			if( m_ObjectsPool.ContainsKey(data.name) == true && m_ObjectsPool[data.name].m_OnLoadComplete != null )
 			{
 				m_ObjectsPool[data.name].m_OnLoadComplete.Invoke(data.name);
 			}
