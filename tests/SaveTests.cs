@@ -139,6 +139,13 @@ namespace Game.Tests
 
 			ProfileManager.InstanceAdvanced.ResetPartialFile("/", "Part", "Second", false);
 			Assert.Equal((0, 1), (lFirst.m_Resets, lSecond.m_Resets));
+
+			// A file never written gets a full save, as a missing folder does.
+			Module lFresh = Advanced("/", "Fresh", "Fresh", false, "fresh", 3);
+			Assert.False(ProfileManager.InstanceAdvanced.SavePartialFile("/", "Fresh", "Fresh", false));
+			lFresh.Set(null, 0);
+			Assert.True(ProfileManager.InstanceAdvanced.LoadDataFromFile("/", "Fresh", false));
+			Assert.Equal("fresh", lFresh.m_Text);
 		}
 
 		[Fact]
@@ -164,6 +171,7 @@ namespace Game.Tests
 			lManager.SelectProfile("Ann");
 			Module lGlobal = Quick("Settings", "settings", 5);
 			Module lUser = Advanced("/", "Progress", "Progress", true, "progress", 6);
+			Module lDotted = Quick("Sound.Fx", "fx", 7);
 			ProfileManager.InstanceQuick.ResetDataFile("Settings", false);
 			Assert.Equal((null, 1, 0), (lGlobal.m_Text, lGlobal.m_Resets, lUser.m_Resets));
 
@@ -178,7 +186,7 @@ namespace Game.Tests
 			Assert.Equal((null, null), (lGlobal.m_Text, lUser.m_Text));
 			Assert.True(ProfileManager.InstanceQuick.LoadAllFiles());
 			Assert.True(ProfileManager.InstanceAdvanced.LoadAllFiles());
-			Assert.Equal(("settings", "progress"), (lGlobal.m_Text, lUser.m_Text));
+			Assert.Equal(("settings", "progress", "fx"), (lGlobal.m_Text, lUser.m_Text, lDotted.m_Text));
 			Assert.Equal("Ann", lManager.CurrentUser);
 		}
 
@@ -275,6 +283,12 @@ namespace Game.Tests
 			Assert.True(ProfileManager.InstanceAdvanced.LoadDataFromFile("/", "Web", false));
 			Assert.Equal(("web-first", 1, 4), (lFirst.m_Text, lFirst.m_Number, lFirst.m_Version));
 			Assert.Equal(("web-second", 2), (lSecond.m_Text, lSecond.m_Number));
+
+			lFirst.Set("first-new", 10);
+			lSecond.Set("second-new", 20);
+			Assert.True(ProfileManager.InstanceAdvanced.SavePartialFile("/", "Web", "First", false));
+			Assert.True(ProfileManager.InstanceAdvanced.LoadPartialFromFile("/", "Web", "Second", false));
+			Assert.Equal(("first-new", "web-second"), (lFirst.m_Text, lSecond.m_Text));
 		}
 
 		[Fact]

@@ -105,9 +105,9 @@ namespace BelmeZa
       // Assure the directory where we are trying to write the file exist
       try
       {
-        // A missing folder means no earlier file exists to merge into, so a full save of all
-        // modules is written instead, yet the method still reports false.
-        if (!Directory.Exists(Path.GetDirectoryName(a_Path)))
+        // A missing folder or file means no earlier file exists to merge into, so a full save of
+        // all modules is written instead, yet the method still reports false.
+        if (!Directory.Exists(Path.GetDirectoryName(a_Path)) || !File.Exists(a_Path))
         {
           // Write this temp file on the disk
           SaveToFile(a_Path, a_RegsData);
@@ -141,16 +141,22 @@ namespace BelmeZa
       Dictionary<string, byte[]> dicToSave = new Dictionary<string, byte[]>();
       using (MemoryStream outMemStream = new MemoryStream())
       {
-        // Use cryptography to decrypt the file
-        EncryptData.Decrypt(m_FStream, outMemStream);
-
-        using (BinaryReader binReader = new BinaryReader(outMemStream))
+        try
         {
-          // Set the dictionary with the data in the current file
-          OptimizedSerialization.OptzSerializer<Dictionary<string, byte[]>, string, byte[]>.Read(binReader, ref dicToSave);
-        }
+          // Use cryptography to decrypt the file
+          EncryptData.Decrypt(m_FStream, outMemStream);
 
-        m_FStream.Close();
+          using (BinaryReader binReader = new BinaryReader(outMemStream))
+          {
+            // Set the dictionary with the data in the current file
+            OptimizedSerialization.OptzSerializer<Dictionary<string, byte[]>, string, byte[]>.Read(binReader, ref dicToSave);
+          }
+        }
+        finally
+        {
+          // Closed on a damaged file too, so the file is not left open.
+          m_FStream.Close();
+        }
 
         string Debug_CompressedFilePath = Path.GetFileNameWithoutExtension(a_Path);
         // Only the first registration whose id matches is saved; if no id matches, the file is

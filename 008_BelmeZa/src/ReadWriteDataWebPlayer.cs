@@ -88,8 +88,8 @@ namespace BelmeZa
     /// <param name="a_RegsData">All Registered managers callbacks.</param>
     public bool SavePartialToFile(string a_Path, string a_ManagerId, List<SaveMethodGlobal.RegisteredDataFile> a_RegsData)
     {
-      // The manager id is ignored; every registered module is saved again.
-      return SaveToFile(a_Path, a_RegsData);
+      // Each module has its own preference key, so only this manager's is written.
+      return SaveToFile(a_Path, a_RegsData.FindAll(x => x.m_ManagerId == a_ManagerId));
     }
 
 
@@ -184,8 +184,8 @@ namespace BelmeZa
     /// <param name="a_RegsData">Regs data.</param>
     public bool LoadPartialFromFile(string a_Path, string a_ManagerId, List<SaveMethodGlobal.RegisteredDataFile> a_RegsData)
     {
-      // The manager id is ignored; every registered module is reloaded or reset.
-      return LoadFromFile(a_Path, a_RegsData);
+      // Only this manager is reloaded or reset; the others keep their live state.
+      return LoadFromFile(a_Path, a_RegsData.FindAll(x => x.m_ManagerId == a_ManagerId));
     }
    }
 }

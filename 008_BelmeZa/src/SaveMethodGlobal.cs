@@ -180,10 +180,11 @@ namespace BelmeZa
 			foreach(string path in m_DicDatasGlobal.Keys)
 			{
 				// The key is split and rebuilt, e.g. "/Config_Qu" gives directory "/" and name
-				// "Config_Qu", and GetPath keeps "/", so the lookup again finds "/Config_Qu". Keys
-				// of other shapes may not rebuild to the same string, and the dictionary lookup
-				// further down then throws KeyNotFoundException.
-				if(LoadDataFromFileInternal(GetPath(Path.GetDirectoryName(path)), Path.GetFileNameWithoutExtension(path), false)==false)
+				// "Config_Qu", and GetPath keeps "/", so the lookup again finds "/Config_Qu". The
+				// whole file name is kept, so a name with a dot rebuilds to its key too; keys of
+				// other shapes may not, and the dictionary lookup further down then throws
+				// KeyNotFoundException.
+				if(LoadDataFromFileInternal(GetPath(Path.GetDirectoryName(path)), Path.GetFileName(path), false)==false)
 					return false;
 			}
 			return true;
@@ -193,7 +194,7 @@ namespace BelmeZa
 		{	
 			foreach(string path in m_DicDatasUser.Keys)
 			{
-				if(LoadDataFromFileInternal(GetPath(Path.GetDirectoryName(path)), Path.GetFileNameWithoutExtension(path), true)==false)
+				if(LoadDataFromFileInternal(GetPath(Path.GetDirectoryName(path)), Path.GetFileName(path), true)==false)
 					return false;
 			}
 			return true;
@@ -275,7 +276,7 @@ namespace BelmeZa
 		{
 			foreach(KeyValuePair<string, List<RegisteredDataFile>> pair in m_DicDatasGlobal)
 			{
-				if(SaveDataToFileInternal(GetPath(Path.GetDirectoryName(pair.Key)), Path.GetFileNameWithoutExtension(pair.Key), false) == false)
+				if(SaveDataToFileInternal(GetPath(Path.GetDirectoryName(pair.Key)), Path.GetFileName(pair.Key), false) == false)
 					return false;
 			}
 			return true;
@@ -285,7 +286,7 @@ namespace BelmeZa
 		{
 			foreach(KeyValuePair<string, List<RegisteredDataFile>> pair in m_DicDatasUser)
 			{
-				if(SaveDataToFileInternal(GetPath(Path.GetDirectoryName(pair.Key)), Path.GetFileNameWithoutExtension(pair.Key), true) == false)
+				if(SaveDataToFileInternal(GetPath(Path.GetDirectoryName(pair.Key)), Path.GetFileName(pair.Key), true) == false)
 					return false;
 			}
 			return true;
