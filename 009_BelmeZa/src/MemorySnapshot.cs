@@ -230,8 +230,8 @@ namespace BelmeZa {
 				sb.AppendLine();
 			}
 
-			// If Initialize failed this list is still null and the loop throws.
-			foreach(var classDetails in mRwClassDetailsList) {
+			// If Initialize failed before its first list was made, nothing is listed.
+			foreach(var classDetails in mRwClassDetailsList ?? new ClassDetails[0]) {
 				sb.Append(classDetails.ToString());
 			}
 

@@ -105,9 +105,9 @@ namespace BelmeZa {
 				// Capacity is zero when instances are not listed, since nothing is added then.
 				_RDataDetails = new List<RDataDetails>(mFlags.HasAllFlags(SnapshotFlags.ShowInstances) ? instances.Count : 0);
 
-				// Reset before the loop, but mRefCountTotal is not, so it only starts from zero on
-				// the first successful pass.
+				// Both totals start from zero, so a capture retried after a failure counts once.
 				mTotalRDataMemory = 0;
+				mRefCountTotal = 0;
 
 				foreach(var pair in instances) {
 					var rdata = pair.Key;
@@ -143,9 +143,9 @@ namespace BelmeZa {
 			} catch (Exception e) {
 				mInitialized = false;
 				UnityEngine.Debug.LogException(e);
+				// A failed capture stays uninitialized, so the next call tries it again.
+				return;
 			}
-			// This runs even after the catch, so a failed capture is marked initialized and never
-			// retried; the partial lists and totals are kept.
 			mInitialized = true;
 		}
 
@@ -166,7 +166,8 @@ namespace BelmeZa {
 			}
 			sb.AppendLine();
 
-			foreach(var details in mRwRDataDetailsList) {
+			// A capture that failed before its list was made lists nothing.
+			foreach(var details in mRwRDataDetailsList ?? new RDataDetails[0]) {
 				sb.AppendLine(details.ToString());
 			}
 
