@@ -162,6 +162,14 @@ namespace Game.Tests
 			Assert.Equal(new[] { 1 }, m_Changes);
 			Engine.Frames(5);
 			Assert.Null(Object.FindObjectOfType(typeof(QualityTester)));
+
+			// A saved level equal to the base level is in force after a restart too.
+			lManager.ForceQuality(0);
+			Object.Destroy(lManager.gameObject);
+			Engine.Frame();
+			UnityEngine.QualitySettings.SetQualityLevel(5);
+			Manager(30f, "Fastest", "Simple", "Good").StartQualityCalibration();
+			Assert.Equal(0, UnityEngine.QualitySettings.GetQualityLevel());
 		}
 
 		[Fact]

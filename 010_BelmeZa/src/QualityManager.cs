@@ -119,7 +119,12 @@ namespace BelmeZa
 			}
 
 			// This is only a starting value, and a saved profile loaded in Start can overwrite it.
+			// It is put in force here, since forcing the same level later does nothing.
 			this.m_CurrentQuality = this.m_BaseQuality;
+			if (this.m_ManagerSetUnityQualitySettings == true)
+			{
+				UnityEngine.QualitySettings.SetQualityLevel(this.m_QualitySettings[this.m_CurrentQuality].GetUnityQualitySettings());
+			}
 		}
 
 		protected override void	OnDestroy()
