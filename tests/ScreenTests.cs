@@ -256,6 +256,14 @@ namespace Game.Tests
 			Settle();
 			Assert.Same(lThird.Value, m_Manager.GetScreen(s_Setting));
 			Assert.Equal(new[] { "begin Hud>SettingPage", "out Hud", "loaded SettingPage", "in SettingPage", "destroyed Hud", "end Hud>SettingPage" }, m_Events);
+
+			// A screen that cannot be loaded ends its change, so the next one runs.
+			m_Manager.ChangeAndGetScreen(s_Loader);
+			Settle();
+			Coroutine<UIScreen> lFourth = m_Manager.ChangeAndGetScreen(s_Title);
+			Settle();
+			Assert.NotNull(lFourth.Value);
+			Assert.Same(lFourth.Value, m_Manager.GetScreen(s_Title));
 		}
 
 		[Fact]

@@ -905,7 +905,8 @@ namespace BelmeZa
                 routines.Add(HideScreen(m_CurrentTransitionScreen, m_TransitionLayer));
             }
             
-            if (inOutCombo == false)
+            // A screen that failed to load has nothing to start, and the change still ends.
+            if (inOutCombo == false && newScreen.m_UIScreen != null)
             {
                 // The cameras are enabled only now, after the scene load and the transition,
                 // because the screen was shown with aPlayTransition false.
