@@ -577,7 +577,10 @@ namespace BelmeZa
 			}
 			else
 			{
-				foreach (KeyValuePair<RData, string> resourceData in GetBundleResourcesInfo(mConfigAsset, aKey))
+				// A config that cannot be parsed fails the bundle, like a missing one.
+				Dictionary<RData, string> resourcesInfo = GetBundleResourcesInfo(mConfigAsset, aKey);
+				retVal = resourcesInfo != null;
+				foreach (KeyValuePair<RData, string> resourceData in resourcesInfo ?? new Dictionary<RData, string>())
 				{
 					if (m_ResourcesInfosToUpdate.ContainsKey(resourceData.Key))
 					{
@@ -705,7 +708,7 @@ namespace BelmeZa
 					}
 					else
 					{
-						foreach (KeyValuePair<RData, string> resourceData in GetBundleResourcesInfo(mConfigAsset, aBundle.Key))
+						foreach (KeyValuePair<RData, string> resourceData in GetBundleResourcesInfo(mConfigAsset, aBundle.Key) ?? new Dictionary<RData, string>())
 						{
 							if (m_ResourcesInfos.ContainsKey(resourceData.Key))
 							{
@@ -749,6 +752,7 @@ namespace BelmeZa
 				catch (IOException e)
 				{
 					LogAssetBundleError(AssetBundleError.ParsingBinaryFailed, aBundleKey, e.Message);
+					return null;
 				}
 
 			foreach(BundleData aData in datas)
