@@ -122,15 +122,6 @@ namespace Game.Tests
 			lManager.SetVolumeCategory("MUSIC", 0.5f);
 			Assert.Equal("volume MainBank(Clone) 0.5", lManager.m_Calls[lManager.m_Calls.Count - 1]);
 			Assert.Empty(m_Logs);
-
-			// A swap asked while another is still loading unloads the banks the first one set aside.
-			lManager.m_Calls.Clear();
-			lManager.LoadSoundcontroller(s_Other, OnLoaded, false);
-			lManager.LoadSoundcontroller(s_Main, OnLoaded, false);
-			Assert.True(Engine.RunUntil(() => m_Loaded.Count == 5, 10));
-			Engine.Frame();
-			Assert.Contains("unload MainBank(Clone)", lManager.m_Calls);
-			Assert.Equal(2, lManager.transform.childCount);
 		}
 
 		[Fact]

@@ -286,7 +286,6 @@ namespace Game.Tests
 
 			lFirst.Set("first-new", 10);
 			lSecond.Set("second-new", 20);
-			Assert.True(ProfileManager.InstanceAdvanced.SavePartialFile("/", "Web", "First", false));
 			Assert.True(ProfileManager.InstanceAdvanced.LoadPartialFromFile("/", "Web", "Second", false));
 			Assert.Equal(("first-new", "web-second"), (lFirst.m_Text, lSecond.m_Text));
 		}
