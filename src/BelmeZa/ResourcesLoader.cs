@@ -169,11 +169,11 @@ namespace BelmeZa
 			// downloaded, for example within the timer from an earlier LoadResources.
 			if (m_OpenedBundles.ContainsKey(m_ResourcesInfos[a_Data]))
 			{
-				WWW test = OpenBundle(m_ResourcesInfos[a_Data], m_BundlesInfo[m_ResourcesInfos[a_Data]].m_Version);
+				WWW bundle = OpenBundle(m_ResourcesInfos[a_Data], m_BundlesInfo[m_ResourcesInfos[a_Data]].m_Version);
 
-				if (test.isDone && string.IsNullOrEmpty(test.error))
+				if (bundle.isDone && string.IsNullOrEmpty(bundle.error))
 				{
-					UnityEngine.Object toReturn = test.assetBundle.Load(a_Data.name, a_Data.type);
+					UnityEngine.Object toReturn = bundle.assetBundle.Load(a_Data.name, a_Data.type);
 					CloseBundle(m_ResourcesInfos[a_Data]);
 					return toReturn;
 				}
@@ -222,30 +222,30 @@ namespace BelmeZa
 			m_ResourcesInfos = new Dictionary<RData, string>();
 		}
 
-		void BundleSave(BinaryWriter obj)
+		void BundleSave(BinaryWriter a_Writer)
 		{
-			OptzSerializer<int>.Write(obj, m_BundleVersion);
+			OptzSerializer<int>.Write(a_Writer, m_BundleVersion);
 
-			OptzSerializerClassValue<Dictionary<string, BundleInfos>, string, BundleInfos>.Write(obj, m_BundlesInfo);
-			OptzSerializerClassKey<Dictionary<RData, string>, RData, string>.Write(obj, m_ResourcesInfos);
+			OptzSerializerClassValue<Dictionary<string, BundleInfos>, string, BundleInfos>.Write(a_Writer, m_BundlesInfo);
+			OptzSerializerClassKey<Dictionary<RData, string>, RData, string>.Write(a_Writer, m_ResourcesInfos);
 		}
 
 		/// <summary>
 		/// Re-registers each persisted RData with RDataDictionary, as GetBundleResourcesInfo does
 		/// on download, so lookups by GUID resolve after a restart.
 		/// </summary>
-		void BundleLoad(BinaryReader arg1, int arg2)
+		void BundleLoad(BinaryReader a_Reader, int a_Version)
 		{
-			OptzSerializer<int>.Read(arg1, out m_BundleVersion);
+			OptzSerializer<int>.Read(a_Reader, out m_BundleVersion);
 
 			m_BundlesInfo = new Dictionary<string, BundleInfos>();
-			OptzSerializerClassValue<Dictionary<string, BundleInfos>, string, BundleInfos>.Read(arg1, out m_BundlesInfo);
+			OptzSerializerClassValue<Dictionary<string, BundleInfos>, string, BundleInfos>.Read(a_Reader, out m_BundlesInfo);
 			m_ResourcesInfos = new Dictionary<RData, string>();
-			OptzSerializerClassKey<Dictionary<RData, string>, RData, string>.Read(arg1, out m_ResourcesInfos);
+			OptzSerializerClassKey<Dictionary<RData, string>, RData, string>.Read(a_Reader, out m_ResourcesInfos);
 
-			foreach (RData tmp in m_ResourcesInfos.Keys)
+			foreach (RData rData in m_ResourcesInfos.Keys)
 			{
-				RDataDictionary.AddValue(tmp.GUID, new RDataValue(tmp.path, tmp.name, tmp.type));				
+				RDataDictionary.AddValue(rData.GUID, new RDataValue(rData.path, rData.name, rData.type));				
 			}
 		}
 
@@ -338,7 +338,7 @@ namespace BelmeZa
 							// Builds the bundle key by dropping the last "-" segment of the path,
 							// e.g. "ui-menu-3.assetbundle" gives "ui-menu". A path with no "-"
 							// gives an index of -1 here and throws.
-							string[] splitedPath = toAnalyse.m_Path.Split(new string[1] {"-"}, new StringSplitOptions());
+							string[] splitedPath = toAnalyse.m_Path.Split(new string[1] {"-"}, StringSplitOptions.None);
 							StringBuilder tmpBuilder = new StringBuilder();
 							for (int j = 0; j < (splitedPath.Length - 2); j++)
 							{
@@ -739,7 +739,7 @@ namespace BelmeZa
 
 		Dictionary<RData, string> GetBundleResourcesInfo(TextAsset data, string aBundleKey)
 		{
-			Dictionary<RData, string> temp  = new Dictionary<RData, string>();
+			Dictionary<RData, string> resourcesInfo  = new Dictionary<RData, string>();
 			List<BundleData > datas = new List<BundleData>();
 
 			using (var ms = new MemoryStream(data.bytes))
@@ -761,13 +761,13 @@ namespace BelmeZa
 				{
 					Debug.LogError(aData.m_RData);
 				}
-				RDataAddError test = RDataDictionary.AddValue(aData.m_RData.GUID, new RDataValue(aData.m_RData.path, aData.m_RData.name, aData.m_RData.type));
+				RDataDictionary.AddValue(aData.m_RData.GUID, new RDataValue(aData.m_RData.path, aData.m_RData.name, aData.m_RData.type));
 				// Dictionary.Add throws if the same RData appears twice in one config; duplicates
 				// across bundles are reported by the callers instead.
-				temp.Add(aData.m_RData, aBundleKey);
+				resourcesInfo.Add(aData.m_RData, aBundleKey);
 			}
 
-			return temp;
+			return resourcesInfo;
 		}
 
 		// ---------------- BUNDLE MANAGEMENT -------------------
@@ -809,9 +809,7 @@ namespace BelmeZa
 				else
 					getBundleFromFile = WWW.LoadFromCacheOrDownload(m_CurrentSettings.m_AssetsBundleRoot + "../V" + a_Version + "/" + m_BundlesInfo[aBundleKey].m_Path , a_Version);
 
-				WWW getBundleFromCache = getBundleFromFile;
-
-				m_OpenedBundles.Add(aBundleKey, new OpenedBundle(getBundleFromCache));
+				m_OpenedBundles.Add(aBundleKey, new OpenedBundle(getBundleFromFile));
 
 				return m_OpenedBundles[aBundleKey].m_Bundle;
 			}

@@ -300,8 +300,7 @@ namespace BelmeZa
 
         public static LayerSettings LoadLayers()
         {
-            LayerSettings layerSettings = Resources.Load("Configs/Layers", typeof(LayerSettings)) as LayerSettings;
-            return layerSettings;
+            return Resources.Load("Configs/Layers", typeof(LayerSettings)) as LayerSettings;
         }
 
         public Layer GetLayerByName(string aLayerName)
@@ -819,12 +818,12 @@ namespace BelmeZa
 
                 // The loading screen may redirect the change to another screen, with its own args
                 // and callback, through its end callback.
-                LoadingBreakData obj = loadingRoutine.Value;
-                if (obj != null)
+                LoadingBreakData breakData = loadingRoutine.Value;
+                if (breakData != null)
                 {
-                    aScreen = obj.m_Screen;
-                    aScreenInfos = obj.m_Args;
-                    aCallback = obj.m_Callback;
+                    aScreen = breakData.m_Screen;
+                    aScreenInfos = breakData.m_Args;
+                    aCallback = breakData.m_Callback;
                 }
             }
             ///Setup
@@ -1876,17 +1875,17 @@ namespace BelmeZa
         /// <summary>
         /// Logs the messages from the editor's level up, from WARN up when no level is given.
         /// </summary>
-        private void DebugLog(LogLevel aLevel, string a_Message, UnityEngine.Object obj)
+        private void DebugLog(LogLevel aLevel, string a_Message, UnityEngine.Object a_Context)
         {
             if (aLevel < (GetEditorLogLevel != null ? GetEditorLogLevel() : LogLevel.WARN))
                 return;
 
             if (aLevel == LogLevel.ERROR)
-                Debug.LogError(a_Message, obj);
+                Debug.LogError(a_Message, a_Context);
             else if (aLevel == LogLevel.WARN)
-                Debug.LogWarning(a_Message, obj);
+                Debug.LogWarning(a_Message, a_Context);
             else
-                Debug.Log(a_Message, obj);
+                Debug.Log(a_Message, a_Context);
         }
     }
 }

@@ -32,13 +32,13 @@ namespace BelmeZa
 			base.InitInfos (a_Infos);
 			if ( a_Infos is object[] )
 			{
-				object[] ar = (object[])a_Infos;
-				if ( ar.Length == 4 )
+				object[] infos = (object[])a_Infos;
+				if ( infos.Length == 4 )
 				{
-					m_OnReady = (System.Action<UIScreenLoading>)ar[0];
-					m_OnScreenLoaded = (System.Action<RData, object, System.Action<UIScreen>>)ar[1];
-					m_PreviousScreen = (RData)ar[2];
-					m_NextScreen = (RData)ar[3];
+					m_OnReady = (System.Action<UIScreenLoading>)infos[0];
+					m_OnScreenLoaded = (System.Action<RData, object, System.Action<UIScreen>>)infos[1];
+					m_PreviousScreen = (RData)infos[2];
+					m_NextScreen = (RData)infos[3];
 				}
 				else
 				{
