@@ -7,9 +7,9 @@ public class ConfirmationPopup : PopupScreen
 	{
 		// Expects object[] { Action<bool> callback, string text }. The text goes on to the base
 		// label.
-		object[] array = (object[])a_Infos;
-		m_Callback = (Action<bool>)array[0];
-		base.InitInfos(array[1]);
+		object[] infos = (object[])a_Infos;
+		m_Callback = (Action<bool>)infos[0];
+		base.InitInfos(infos[1]);
 	}
 
 	protected override void OnDestroy()

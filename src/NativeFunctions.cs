@@ -2,9 +2,9 @@ using System;
 using UnityEngine;
 public static class NativeFunctions
 {
-	private static string bundle = string.Empty;
+	private static string m_BundleVersion = string.Empty;
 
-	private static string app = string.Empty;
+	private static string m_ApplicationName = string.Empty;
 
 	/// <summary>
 	/// Version is the first non-empty line of WebPlayerVersion. It is cached after the first read
@@ -12,35 +12,35 @@ public static class NativeFunctions
 	/// </summary>
 	public static string GetBundleVersion()
 	{
-		if (bundle == string.Empty)
+		if (m_BundleVersion == string.Empty)
 		{
 			TextAsset textAsset = Resources.Load("WebPlayerVersion") as TextAsset;
 			if (textAsset != null)
 			{
-				bundle = textAsset.text.Split(new string[1]
+				m_BundleVersion = textAsset.text.Split(new string[1]
 				{
 					"\n"
 				}, StringSplitOptions.RemoveEmptyEntries)[0];
 			}
 		}
-		return bundle;
+		return m_BundleVersion;
 	}
 
 	public static string GetApplicationName()
 	{
-		if (app == string.Empty)
+		if (m_ApplicationName == string.Empty)
 		{
 			TextAsset textAsset = Resources.Load("WebPlayerVersion") as TextAsset;
 			if (textAsset != null)
 			{
 				// App name is the second non-empty line, so the file needs at least two.
-				app = textAsset.text.Split(new string[1]
+				m_ApplicationName = textAsset.text.Split(new string[1]
 				{
 					"\n"
 				}, StringSplitOptions.RemoveEmptyEntries)[1];
 			}
 		}
-		return app;
+		return m_ApplicationName;
 	}
 
 	public static ulong GetStorageFreeSpace()

@@ -13,24 +13,24 @@ public abstract class ScreenManagerExtention<T> : MonoSingleton<T> where T : Mon
 
 	public bool m_ForceOneScreenOnLayer = true;
 
-	protected List<UIScreen> m_ScreensRData = new List<UIScreen>();
+	protected List<UIScreen> m_Screens = new List<UIScreen>();
 
 	protected override void Init()
 	{
 		ScreenManager.OnScreenDestroyed += HandleScreenManagerOnScreenDestroyed;
 	}
 
-	protected virtual void HandleScreenManagerOnScreenDestroyed(RData aData, UIScreen arg1)
+	protected virtual void HandleScreenManagerOnScreenDestroyed(RData aData, UIScreen aScreen)
 	{
-		if (arg1.m_DefaultLayer == m_ExtentionLayer)
+		if (aScreen.m_DefaultLayer == m_ExtentionLayer)
 		{
 			// Walks backwards so RemoveAt does not skip entries. Only screens on this layer are
 			// checked.
-			for (int i = m_ScreensRData.Count - 1; i >= 0; i--)
+			for (int i = m_Screens.Count - 1; i >= 0; i--)
 			{
-				if ((UnityEngine.Object)m_ScreensRData[i] == (UnityEngine.Object)arg1)
+				if (m_Screens[i] == aScreen)
 				{
-					m_ScreensRData.RemoveAt(i);
+					m_Screens.RemoveAt(i);
 				}
 			}
 		}
@@ -41,7 +41,7 @@ public abstract class ScreenManagerExtention<T> : MonoSingleton<T> where T : Mon
 		// Hiding is skipped once the ScreenManager instance no longer exists.
 		if (ScreenManager.IsInstantiate)
 		{
-			foreach (UIScreen screen in m_ScreensRData)
+			foreach (UIScreen screen in m_Screens)
 			{
 				if (screen != null)
 				{
@@ -67,7 +67,7 @@ public abstract class ScreenManagerExtention<T> : MonoSingleton<T> where T : Mon
 		// loading.
 		if (screen != null)
 		{
-			m_ScreensRData.Add(screen);
+			m_Screens.Add(screen);
 		}
 		else
 		{
@@ -82,10 +82,10 @@ public abstract class ScreenManagerExtention<T> : MonoSingleton<T> where T : Mon
 
 	public void HideLatestScreen()
 	{
-		if (m_ScreensRData.Count > 0)
+		if (m_Screens.Count > 0)
 		{
 			// The entry is not removed here; the destroy handler removes it.
-			ScreenManager.Instance.HideScreen(m_ScreensRData[m_ScreensRData.Count - 1]);
+			ScreenManager.Instance.HideScreen(m_Screens[m_Screens.Count - 1]);
 		}
 	}
 

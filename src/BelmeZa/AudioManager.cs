@@ -317,7 +317,7 @@ namespace BelmeZa
 		/// <summary>
 		/// Subclass hook, called once per controller before it is destroyed. It does nothing here.
 		/// </summary>
-		virtual protected void UnloadController(Object p){}
+		virtual protected void UnloadController(Object a_Controller){}
 		
 		public void SetVolumeCategory(string a_Category, float a_ValueVolume){
 			if(m_DicAudioCatSort.ContainsKey(a_Category)){

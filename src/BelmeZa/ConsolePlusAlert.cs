@@ -142,7 +142,7 @@ namespace BelmeZa
 				{
 					// Shows the seconds left, for example 10.0 - 3.25 gives "6.8". Pressing it
 					// pins the entry until Close is pressed.
-					if(GUILayout.Button("" + (10.0f - this.m_CurrentTime).ToString("0.0"),GUILayout.Width(this.m_SizeButton),GUILayout.Height(this.m_SizeButton)))
+					if(GUILayout.Button("" + (this.m_TimeDisplay - this.m_CurrentTime).ToString("0.0"),GUILayout.Width(this.m_SizeButton),GUILayout.Height(this.m_SizeButton)))
 					{
 						this.m_KeepDisplay = true;
 					}
@@ -181,8 +181,8 @@ namespace BelmeZa
 			// time.
 			if(Instance == null && a_Activate && !Application.isEditor)
 			{
-				GameObject _l_fps = new GameObject("_AlertPopup");
-				_l_fps.AddComponent<ConsolePlusAlert>();
+				GameObject _l_alertPopup = new GameObject("_AlertPopup");
+				_l_alertPopup.AddComponent<ConsolePlusAlert>();
 			}
 
 			if(!a_Activate && Instance != null)

@@ -213,8 +213,8 @@ namespace BelmeZa
 		{
 			if(Instance == null && a_Activate && !Application.isEditor)
 			{
-				GameObject _l_fps = new GameObject("_DebugScreen");
-				_l_fps.AddComponent<ConsolePlusScreen>();
+				GameObject _l_debugScreen = new GameObject("_DebugScreen");
+				_l_debugScreen.AddComponent<ConsolePlusScreen>();
 			}
 			
 			if(!a_Activate && Instance != null)
