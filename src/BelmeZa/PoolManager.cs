@@ -52,7 +52,7 @@ namespace BelmeZa
 		{
 			if( m_ObjectsPool.ContainsKey(a_DataInfo.name) == true )
 			{
-				m_ObjectsPool[a_DataInfo.name].m_QtyRequestOnObject = m_ObjectsPool[a_DataInfo.name].m_QtyRequestOnObject + 1;
+				m_ObjectsPool[a_DataInfo.name].m_QtyRequestOnObject++;
 
 				if( a_CallbackOnLoadCompleted != null )
 				{
@@ -95,7 +95,7 @@ namespace BelmeZa
 				// Each AddPrefabToPool for a name bumps the count; the pool is destroyed only when
 				// the last requester removes it. Example: added twice, removed once gives 1, so it
 				// stays.
-				if( (m_ObjectsPool[a_Name].m_QtyRequestOnObject = m_ObjectsPool[a_Name].m_QtyRequestOnObject - 1) <= 0 )
+				if( --m_ObjectsPool[a_Name].m_QtyRequestOnObject <= 0 )
 				{
 					// With a_IncludedUsedObject false, handed-out copies survive, but the entry is
 					// removed from the dictionary, so returning them later only logs an error.
@@ -470,12 +470,9 @@ namespace BelmeZa
 		/// <param name="a_ObjectPool">A object pool.</param>
 		private void DestroyObjectPool( PoolManager.ObjectPool a_ObjectPool, bool a_IncludedUsedObject )
 		{
-			GameObject _GoTmp = null;
-
 			// clean pool free
 			foreach( var _Go in a_ObjectPool.m_FreePooledObjects )
 			{
-				_GoTmp = _Go;
 				Destroy(_Go);
 			}
 			a_ObjectPool.m_FreePooledObjects.Clear();
@@ -488,7 +485,6 @@ namespace BelmeZa
 			{
 				foreach( var _Go in a_ObjectPool.m_UsedPooledObjects )
 				{
-					_GoTmp = _Go;
 					Destroy(_Go);
 				}
 				// Used copies are destroyed only when asked; otherwise their list is kept.

@@ -162,7 +162,7 @@ namespace BelmeZa
     {
       // Initialize the profile manager with all general data.
       SaveMethodGlobal.RegisteredDataFile regFile = new SaveMethodGlobal.RegisteredDataFile(m_NameFileGlobalBase, "/", "ProfileManager",
-        new Action<BinaryReader, int>(Load), new Action<BinaryWriter>(Save), new Action(Reset), 0, false);
+        Load, Save, Reset, 0, false);
       InstanceAdvanced.Register(regFile);
     }
     
@@ -174,7 +174,7 @@ namespace BelmeZa
     {
       // Initialize the profile manager with all general data.
       SaveMethodGlobal.RegisteredDataFile regFile = new SaveMethodGlobal.RegisteredDataFile(m_NameFileGlobalBase, "/", "ProfileManager",
-        new Action<BinaryReader, int>(Load), new Action<BinaryWriter>(Save), new Action(Reset), 0, false);
+        Load, Save, Reset, 0, false);
       // Must be registered before the load below, because the load only runs callbacks that are
       // already registered.
       InstanceAdvanced.Register(regFile);

@@ -30,16 +30,15 @@ namespace BelmeZa
 		/// </summary>
 		public void Register(RegisteredDataFile a_InfoRegistration)
 		{
-			RegisteredDataFile info = a_InfoRegistration;
-			string nameFile = info.m_File + m_SuffixeAdvanced;
+			string nameFile = a_InfoRegistration.m_File + m_SuffixeAdvanced;
 		
 			if(a_InfoRegistration.m_UserFolder)
 			{
-				RegisterDic(m_DicDatasUser, info.m_Path + nameFile, info);
+				RegisterDic(m_DicDatasUser, a_InfoRegistration.m_Path + nameFile, a_InfoRegistration);
 			}
 			else
 			{
-				RegisterDic(m_DicDatasGlobal, info.m_Path + nameFile, info);
+				RegisterDic(m_DicDatasGlobal, a_InfoRegistration.m_Path + nameFile, a_InfoRegistration);
 			}
 		}
 

@@ -110,8 +110,7 @@ namespace BelmeZa
 		/// </summary>
 		protected void RegisterDic(Dictionary<string, List<RegisteredDataFile>> a_Dico, RegisteredDataFile a_InfoRegistration)
 		{
-			string str = a_InfoRegistration.m_Path + a_InfoRegistration.m_File;
-			RegisterDic(a_Dico, str, a_InfoRegistration);
+			RegisterDic(a_Dico, a_InfoRegistration.m_Path + a_InfoRegistration.m_File, a_InfoRegistration);
 		}
 
 		protected void RegisterDic(Dictionary<string, List<RegisteredDataFile>> a_Dico, string a_Path, RegisteredDataFile a_InfoRegistration)
@@ -414,9 +413,9 @@ namespace BelmeZa
 			a_Path = PathToUnixFormat(a_Path);
 
 			if(a_Path == "/")
-				return (ProfileManager.Instance.PersistentUser+"@CurUser/" + a_NameFile + ProfileManager.Instance.m_ExtensionFile).Replace("@CurUser", ProfileManager.Instance.CurrentUser);
+				return (ProfileManager.Instance.PersistentUser + ProfileManager.m_RepertoryUser + "/" + a_NameFile + ProfileManager.Instance.m_ExtensionFile).Replace(ProfileManager.m_RepertoryUser, ProfileManager.Instance.CurrentUser);
 			else
-				return (ProfileManager.Instance.PersistentUser+"@CurUser/"+ a_Path + a_NameFile + ProfileManager.Instance.m_ExtensionFile).Replace("@CurUser", ProfileManager.Instance.CurrentUser);
+				return (ProfileManager.Instance.PersistentUser + ProfileManager.m_RepertoryUser + "/" + a_Path + a_NameFile + ProfileManager.Instance.m_ExtensionFile).Replace(ProfileManager.m_RepertoryUser, ProfileManager.Instance.CurrentUser);
 		}
 
 		/// <summary>
