@@ -91,8 +91,7 @@ namespace BelmeZa
 			Coroutine<UnityEngine.Object> lCoroutine = MonoBehaviourExt.StartCoroutine<UnityEngine.Object>(s_DataLoader.GetInstance(),s_DataLoader.LoadResources(data));
 			yield return lCoroutine.coroutine;
 
-			UnityEngine.Object o = lCoroutine.Value;
-			switch(RDataDictionary.UpdateCacheInstance(data,o))
+			switch(RDataDictionary.UpdateCacheInstance(data,lCoroutine.Value))
 			{
 				case RDataAddError.None :
 				{ break; }
@@ -155,8 +154,7 @@ namespace BelmeZa
 			Coroutine<UnityEngine.Object> lCoroutine = MonoBehaviourExt.StartCoroutine<UnityEngine.Object>(s_TempLoader.GetInstance(),s_TempLoader.LoadResources(data));
 			yield return lCoroutine.coroutine;
 
-			UnityEngine.Object o = lCoroutine.Value;
-			switch(RDataDictionary.UpdateCacheInstance(data,o))
+			switch(RDataDictionary.UpdateCacheInstance(data,lCoroutine.Value))
 			{
 				case RDataAddError.None :
 				{ break; }

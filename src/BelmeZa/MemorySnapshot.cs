@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Text;
 
-using UHelper = UnityEngine.Resources;
+using UResources = UnityEngine.Resources;
 using UProfiler = UnityEngine.Profiler;
 
 namespace BelmeZa {
@@ -139,7 +139,7 @@ namespace BelmeZa {
 				var tmpClassDetailsList = new List<ClassDetails>(mTypes.Count); 
 
 				foreach(var type in mTypes) {
-					var instances = UHelper.FindObjectsOfTypeAll(type);
+					var instances = UResources.FindObjectsOfTypeAll(type);
 					var details = new ClassDetails() { Type = type, Count = instances.Length };
 
 					// ShowInstancesMemory only takes effect together with ShowInstances; on its

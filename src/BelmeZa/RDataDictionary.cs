@@ -214,12 +214,12 @@ namespace BelmeZa
 			}
 		}
 		
-		internal static RDataAddError UpdateCacheInstance(RData data,UnityEngine.Object obj)
+		internal static RDataAddError UpdateCacheInstance(RData data,UnityEngine.Object aInstance)
 		{
 			
 			if(m_RDataInstances.ContainsKey(data))
 			{
-				m_RDataInstances[data].Update(obj);
+				m_RDataInstances[data].Update(aInstance);
 				return RDataAddError.Added;
 			}
 			

@@ -39,11 +39,11 @@ namespace ObreVik.IO
         /// </summary>
         public static void CreateAndWriteAllBytes(string path, byte[] data)
         {
-            using (FileStream rstream = new FileStream(path, FileMode.Create, FileAccess.Write))
-            using (BinaryWriter strReader = new BinaryWriter(rstream))
+            using (FileStream fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
+            using (BinaryWriter writer = new BinaryWriter(fileStream))
             {
                 // Writes raw bytes with no length prefix.
-                strReader.Write(data);
+                writer.Write(data);
             }
         }
     }
