@@ -18,7 +18,6 @@ namespace Game.Tests
 			ConsolePlusScreen.ActivateDebuggerDevice(false);
 			ConsolePlusAlert.ActivateAlertError(false);
 			base.Dispose();
-			base.Dispose();
 		}
 
 		static string Console()
